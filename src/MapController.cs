@@ -1058,7 +1058,7 @@ public class MapController : MonoBehaviour {
 
         PlayerPrefs.DeleteKey("TutMap");
         PlayerPrefs.DeleteKey("TutRegion");
-        PlayerPrefs.DeleteKey("TutReferendum");
+        PlayerPrefs.DeleteKey("TutQuiz");
         PlayerPrefs.DeleteKey("TutProtest");
         PlayerPrefs.DeleteKey("TutMilitia");
         PlayerPrefs.DeleteKey("Coins");
@@ -1174,9 +1174,7 @@ public class MapController : MonoBehaviour {
                                 city.quest = placeQuest(pos, city.name);
 
                                 doTutorial("Quiz", false, false);
-                                // placeTime was already divided by speed in Start, so here the
-                                // delay is divided by speed a second time.
-                                placeTimer = placeTime / speed;
+                                placeTimer = placeTime;
 
                                 return;
                             }
@@ -1195,7 +1193,7 @@ public class MapController : MonoBehaviour {
                             
                                 city.coin = placeCoin(pos, city.name);
 
-                                placeTimer = placeTime / speed;
+                                placeTimer = placeTime;
 
                                 return;
                             }
@@ -1214,7 +1212,7 @@ public class MapController : MonoBehaviour {
                             
                                 city.hour = placeHour(pos, city.name);
 
-                                placeTimer = placeTime / speed;
+                                placeTimer = placeTime;
 
                                 return;
                             }
@@ -1233,7 +1231,7 @@ public class MapController : MonoBehaviour {
                             
                                 city.gen = placeGen(pos, city.name);
 
-                                placeTimer = placeTime / speed;
+                                placeTimer = placeTime;
 
                                 doTutorial("Quiz", false, false);
 

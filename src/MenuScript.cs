@@ -241,7 +241,7 @@ public class MenuScript : MonoBehaviour
 
         PlayerPrefs.DeleteKey("TutMap");
         PlayerPrefs.DeleteKey("TutRegion");
-        PlayerPrefs.DeleteKey("TutReferendum");
+        PlayerPrefs.DeleteKey("TutQuiz");
         PlayerPrefs.DeleteKey("TutProtest");
         PlayerPrefs.DeleteKey("TutMilitia");
         // Only a restart clears TutOug. toggleTut leaves it alone.
@@ -390,6 +390,7 @@ public class MenuScript : MonoBehaviour
 
     private void setLanguage()
     {
+        setLanguage("menuTitle", "menuTitle");
         setLanguage("menuStart", "menuStart");
 
         if (!cont)
@@ -578,7 +579,7 @@ public class MenuScript : MonoBehaviour
             PlayerPrefs.SetInt("TutStop", 0);
             PlayerPrefs.DeleteKey("TutMap");
             PlayerPrefs.DeleteKey("TutRegion");
-            PlayerPrefs.DeleteKey("TutReferendum");
+            PlayerPrefs.DeleteKey("TutQuiz");
             PlayerPrefs.DeleteKey("TutProtest");
             PlayerPrefs.DeleteKey("TutMilitia");
         }

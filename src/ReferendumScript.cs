@@ -513,15 +513,13 @@ public class ReferendumScript : MonoBehaviour {
 		if (qs.Count>0) {
 			int i = Random.Range (0, qs.Count);
 			theQuestion = qs [i];
-			if(name == null && qs.Count==0){
-				PlayerPrefs.SetInt ("NoBonus", 1);
-			}
 			qs.Clear ();
 		} else if(name!=null && name!="any"){
 			lastName = name;
 			initRandomQuestion("any");
 			return;
 		} else if(name==null && s!=""){
+			PlayerPrefs.SetInt ("NoBonus", 1);
 			initRandomQuestion("any");
 			return;
 		} else if(name=="any" && s!=""){
