@@ -132,7 +132,7 @@ namespace UnityEngine
         private void Restart(string state)
         {
             time = 0;
-            if (state != null)
+            if (state != null && !Host.building && gameObject.activeInHierarchy)
                 Host.Log("[animation] " + name + ": " + state);
         }
 
