@@ -185,7 +185,7 @@ public static class Scenes
         m.mapTV = Label("mapTV", m.newsBar);
         m.newsBarText = Label("newsBarText", m.newsBar);
         m.deltaText = Label("deltaText", null, false);
-        m.arrowEN = Obj("arrowEN");
+        m.arrowEN = Obj("arrowEN", null, false);
         m.arrowEN.AddComponent<Image>();
         m.logo = Obj("logo");
         obj.AddComponent<DestroyerScript>().obj = m.logo;

@@ -17,7 +17,7 @@ namespace UnityEngine
         public static Action<int> SceneBuilder;
         public static Action<string> Log = Console.WriteLine;
         public static int Scene { get; private set; } = -1;
-        public static bool Quitting { get; internal set; }
+        public static bool Quitting { get; set; }
 
         public static IEnumerable<GameObject> Objects { get { return objects.Where(o => !o.destroyed && o.activeInHierarchy); } }
 
