@@ -396,7 +396,7 @@ public class MapController : MonoBehaviour {
 
             // declick
 
-            if (Application.platform == RuntimePlatform.WindowsPlayer) {
+            if (!Application.isMobilePlatform) {
                 checkMouse();
             }
             else {
@@ -961,9 +961,10 @@ public class MapController : MonoBehaviour {
 
     private void setRegionColor(Region reg, Color col) {
         Renderer rend = reg.regObj.GetComponent<Renderer>();
-        // Each call creates a new material instance.
+        // Each call creates a new material instance and destroys the one it replaces.
         Material m = new Material(Shader.Find("Standard"));
         m.color = new Color(col.r, col.g, col.b);
+        Destroy(rend.material);
         rend.material = m;
     }
 
@@ -1166,9 +1167,10 @@ public class MapController : MonoBehaviour {
                             int c = UnityEngine.Random.Range(0, reg.regCities.Count);
                             City city = reg.regCities[c];
                             
-                            // The picked city must be free of every item; if not, this placement
-                            // try is skipped for the frame and the next kind is tried.
-                            if (city != null && city.coin == null && city.hour == null && city.quest == null && city.gen == null) {
+                            // The picked city must have its model and be free of every item; if
+                            // not, this placement try is skipped for the frame and the next kind is
+                            // tried.
+                            if (city != null && city.cityObj != null && city.coin == null && city.hour == null && city.quest == null && city.gen == null) {
                                 Vector3 pos = new Vector3(city.cityObj.transform.position.x, coinHeight, city.cityObj.transform.position.z);
                             
                                 city.quest = placeQuest(pos, city.name);
@@ -1188,7 +1190,7 @@ public class MapController : MonoBehaviour {
                             int c = UnityEngine.Random.Range(0, reg.regCities.Count);
                             City city = reg.regCities[c];
                             
-                            if (city != null && city.hour == null && city.gen == null && city.quest == null && city.coin == null) {
+                            if (city != null && city.cityObj != null && city.hour == null && city.gen == null && city.quest == null && city.coin == null) {
                                 Vector3 pos = new Vector3(city.cityObj.transform.position.x, coinHeight, city.cityObj.transform.position.z);
                             
                                 city.coin = placeCoin(pos, city.name);
@@ -1207,7 +1209,7 @@ public class MapController : MonoBehaviour {
                             int c = UnityEngine.Random.Range(0, reg.regCities.Count);
                             City city = reg.regCities[c];
                             
-                            if (city != null && city.hour == null && city.coin == null && city.quest == null && city.gen == null) {
+                            if (city != null && city.cityObj != null && city.hour == null && city.coin == null && city.quest == null && city.gen == null) {
                                 Vector3 pos = new Vector3(city.cityObj.transform.position.x, coinHeight, city.cityObj.transform.position.z);
                             
                                 city.hour = placeHour(pos, city.name);
@@ -1226,7 +1228,7 @@ public class MapController : MonoBehaviour {
                             int c = UnityEngine.Random.Range(0, reg.regCities.Count);
                             City city = reg.regCities[c];
 
-                            if (city != null && city.hour == null && city.coin == null && city.quest == null && city.gen == null) {
+                            if (city != null && city.cityObj != null && city.hour == null && city.coin == null && city.quest == null && city.gen == null) {
                                 Vector3 pos = new Vector3(city.cityObj.transform.position.x, coinHeight, city.cityObj.transform.position.z);
                             
                                 city.gen = placeGen(pos, city.name);

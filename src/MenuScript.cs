@@ -307,10 +307,10 @@ public class MenuScript : MonoBehaviour
         doBackground();
 
         cont = false;
-        // lang + 0 concatenates to "EN0", the same key Start checks.
+        // lang + 0 concatenates to "EN0", the same key and progress Start checks.
         if (PlayerPrefs.HasKey(lang + 0))
         {
-            if (PlayerPrefs.GetInt(lang + 0) > -10)
+            if (PlayerPrefs.GetInt(lang + 0) > 0 || PlayerPrefs.GetInt("Coins") > 0 || PlayerPrefs.GetInt("Hours") > 0)
             {
                 cont = true;
             }
@@ -587,8 +587,8 @@ public class MenuScript : MonoBehaviour
 
     public void setStartingLevel()
     {
-        // int.Parse throws on empty or non-numeric input.
-        level = int.Parse(startLevel.text);
+        // Empty or non-numeric input gives level 0.
+        int.TryParse(startLevel.text, out level);
         PlayerPrefs.SetInt("Level", level);
     }
 

@@ -54,8 +54,9 @@ public class MusicScript : MonoBehaviour
         {
             if (oug)
             {
-                // ougSong plays at 1.2 times the music volume. For example, 0.3 becomes 0.36.
-                source.PlayOneShot(ougSong, musicVol * 1.2f);
+                // The scale multiplies the source's volume, which holds the music volume, so ougSong
+                // plays at 1.2 times it. For example, 0.3 becomes 0.36.
+                source.PlayOneShot(ougSong, 1.2f);
             } 
             else
             {

@@ -96,6 +96,7 @@ public class ReferendumScript : MonoBehaviour {
 						ansTimer = ansDelay;
 					}else if(!v3.gameObject.activeSelf){
 						v3.gameObject.SetActive(true);
+						ansTimer = ansDelay;
 					}else{
 						ans = true;
 						coinsVal = PlayerPrefs.GetInt("Coins");
@@ -179,7 +180,7 @@ public class ReferendumScript : MonoBehaviour {
 			}
 		}
 		if (ans && started && timer>0f) {
-			if (Application.platform == RuntimePlatform.WebGLPlayer) {
+			if (Application.platform == RuntimePlatform.WebGLPlayer || !Application.isMobilePlatform) {
 				checkMouse ();
 			} else {
 				checkTap ();
@@ -459,7 +460,7 @@ public class ReferendumScript : MonoBehaviour {
 			int i = Random.Range (0, o.Count);
 			s = o [i];
 			o.Clear ();
-		} else {
+		} else if (key != language.refGeneric) {
 			// With no reply for this category, the generic category's replies are used instead.
 			s = getReply(language.refGeneric, correct);
 		}

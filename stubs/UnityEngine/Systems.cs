@@ -50,11 +50,12 @@ namespace UnityEngine
         }
     }
 
-    public enum RuntimePlatform { LinuxPlayer, WindowsPlayer, WebGLPlayer }
+    public enum RuntimePlatform { LinuxPlayer, WebGLPlayer }
 
     public static class Application
     {
         public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
+        public static bool isMobilePlatform { get { return false; } }
 
         public static void OpenURL(string url) { Host.Log("[url] " + url); }
 

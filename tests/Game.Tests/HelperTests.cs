@@ -15,7 +15,7 @@ public class HelperTests : Play
         Start("--oug");
         Do("press startButt");
         game.Wait(20);
-        Assert.Contains("[sound] Oug at 0.11", log);
+        Assert.Contains("[sound] Oug at 0.36", log);
 
         Set(("MusicStop", 1));
         int n = log.Count;

@@ -65,6 +65,20 @@ public class MapTests : Play
     }
 
     [Fact]
+    public void ItemsSkipACityWhoseModelIsMissing()
+    {
+        Set(("TutStop", 1));
+        Start();
+        Host.LoadScene(1);
+        Find("Delaware").transform.Cast<Transform>().Single(t => t.name == "Dover_city").name = "Dover";
+        Do("tap Delaware");
+        Map.qFrq = 1;
+        Map.coinFrq = Map.hourFrq = 0;
+        game.Wait(5);
+        Assert.Equal("Wilmington_Quest", Item("Question"));
+    }
+
+    [Fact]
     public void TappingCoinsAndHoursCountsThemAndScores()
     {
         Select("Delaware", coin: 1);
@@ -100,7 +114,7 @@ public class MapTests : Play
     {
         Select("Delaware", quiz: 1);
         Do("tap " + WaitFor("Question"));
-        game.Wait(2.1f);
+        game.Wait(2.5f);
         Do("press " + Right());
         game.Wait(7);
         Assert.Equal(1, Host.Scene);

@@ -107,6 +107,7 @@ public class MenuTests : Play
         Set(("EN0", 0));
         Start();
         Assert.Equal(new Color(0.9f, 0.9f, 0.9f), Image("restartButt"));
+        Set(("Coins", 1));
         Do("press languageButt");
         Assert.Equal(new Color(0, 2f / 3, 1), Image("restartButt"));
         Assert.Equal("Continue your tour", Text("menuStartExtra"));

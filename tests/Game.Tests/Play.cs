@@ -92,7 +92,7 @@ public abstract class Play : IDisposable
         PlayerPrefs.SetString("Refname", state ?? "Delaware");
         Start();
         Host.LoadScene(2);
-        game.Wait(2.1f);
+        game.Wait(2.5f);
     }
 
     // The slot of the shown question's right answer, by Lang/Questions-EN.

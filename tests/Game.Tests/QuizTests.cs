@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -87,6 +88,18 @@ public class QuizTests : Play
         game.Wait(1.6f);
         Assert.Contains(Text("question").Split('\n')[0], replies.Split('|'));
         Assert.Contains("[animation] avatar: Clapping", log);
+    }
+
+    [Fact]
+    public void WithNoReplyForTheCategoryNorAGenericOneTheQuizStillEnds()
+    {
+        Quiz("Delaware");
+        typeof(ReferendumScript).GetField("replies", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Ref, new TextAsset { text = "+[history]Right." });
+        Do("press " + (Right() == "v1" ? "v2" : "v1"));
+        game.Wait(1.6f);
+        Assert.Equal("\n\nTap continue to go on.", Text("question"));
+        Do("press contButt");
+        Assert.Equal(1, Host.Scene);
     }
 
     [Fact]
