@@ -242,16 +242,16 @@ public class MapController : MonoBehaviour {
 
                 coinsButt.gameObject.SetActive(true);
 
-                string s = "";
+                string padding = "";
 
                 if (coins < 10) {
-                    s = "00";
+                    padding = "00";
                 } 
                 else if (coins < 100) {
-                    s = "0";
+                    padding = "0";
                 } 
 
-                coinsTxt.text = s + coins;
+                coinsTxt.text = padding + coins;
             }
             else {
                 coinsButt.gameObject.SetActive(false);
@@ -277,16 +277,16 @@ public class MapController : MonoBehaviour {
 
                 hoursButt.gameObject.SetActive(true);
 
-                string s = "";
+                string padding = "";
 
                 if (hours < 10) {
-                    s = "00";
+                    padding = "00";
                 }
                 else if (hours < 100) {
-                    s = "0";
+                    padding = "0";
                 } 
 
-                hoursTxt.text = s + hours;
+                hoursTxt.text = padding + hours;
             }
             else {
                 hoursButt.gameObject.SetActive(false);
@@ -438,7 +438,7 @@ public class MapController : MonoBehaviour {
 
         // load regions
 
-        string[] lines;
+        string[] fields;
         string name;
         int maxScore;
         int qScore;
@@ -446,49 +446,49 @@ public class MapController : MonoBehaviour {
         float rOffsetY;
         float rOffsetZ;
 
-        List<string> yy = new List<string>();
-        yy.AddRange(regionsFile.text.Split('\n'));
+        List<string> regionLines = new List<string>();
+        regionLines.AddRange(regionsFile.text.Split('\n'));
         // One region per line, including a trailing empty line if present, which fails to parse.
         // Fields: name;maxScore;qScore;offsetX;offsetY;offsetZ.
-        regionNo = yy.Count;
+        regionNo = regionLines.Count;
 
-        foreach (string y in yy) {
-            lines = y.Split(';');
+        foreach (string regionLine in regionLines) {
+            fields = regionLine.Split(';');
 
-            name = lines[0];
-            maxScore = int.Parse(lines[1]);
-            qScore = int.Parse(lines[2]);
-            rOffsetX = float.Parse(lines[3]);
-            rOffsetY = float.Parse(lines[4]);
-            rOffsetZ = float.Parse(lines[5]);
+            name = fields[0];
+            maxScore = int.Parse(fields[1]);
+            qScore = int.Parse(fields[2]);
+            rOffsetX = float.Parse(fields[3]);
+            rOffsetY = float.Parse(fields[4]);
+            rOffsetZ = float.Parse(fields[5]);
 
             // add region
 
             regions.Add(new Region(name, maxScore, qScore, rOffsetX, rOffsetY, rOffsetZ));
         }
 
-        yy.Clear();
+        regionLines.Clear();
 
         // load cities
 
-        List<string> xx = new List<string>();
-        xx.AddRange(citiesFile.text.Split('\n'));
+        List<string> cityLines = new List<string>();
+        cityLines.AddRange(citiesFile.text.Split('\n'));
 
-        foreach (string x in xx) {
-            lines = x.Split(';');
+        foreach (string cityLine in cityLines) {
+            fields = cityLine.Split(';');
 
-            string nam = lines[0];
+            string cityName = fields[0];
             // The region name is the last field, so the Windows line ending is removed before it
             // is matched.
-            lines[1] = lines[1].Replace("\r", "");
-            string reg = lines[1];
+            fields[1] = fields[1].Replace("\r", "");
+            string regionName = fields[1];
 
             // add city
 
-            cities.Add(new City(nam, reg));
+            cities.Add(new City(cityName, regionName));
         }
             
-        xx.Clear();
+        cityLines.Clear();
 
         // init regions
 
@@ -804,7 +804,7 @@ public class MapController : MonoBehaviour {
         if (sel >= 0 && regions[sel].score < 0) {
             // deduct score
 
-            int neg = -regions[sel].score;
+            int debt = -regions[sel].score;
             regions[sel].score = 0;
             PlayerPrefs.SetInt(lang+""+sel, regions[sel].score);
 
@@ -817,7 +817,7 @@ public class MapController : MonoBehaviour {
                 for (int i = regionNo - 1; i >= 0; i--) {
                     Region reg = regions[i];
 
-                    if (neg == 0) {
+                    if (debt == 0) {
                         break;
                     }
                     else {
@@ -830,10 +830,10 @@ public class MapController : MonoBehaviour {
 
                         if (reg.score > 0) {
 
-                            if (neg > reg.score) {
+                            if (debt > reg.score) {
                                 // update negative
 
-                                neg -= reg.score;
+                                debt -= reg.score;
 
                                 // full deduct
 
@@ -843,16 +843,16 @@ public class MapController : MonoBehaviour {
                                 // region 0
 
                                 if (i == 0) {
-                                    neg = 0;
+                                    debt = 0;
                                     score = 0;
                                 }
                             }
                             else {
                                 // partial deduct
 
-                                reg.score = reg.score - neg;
+                                reg.score = reg.score - debt;
                                 PlayerPrefs.SetInt(lang+""+i, reg.score);
-                                neg = 0;
+                                debt = 0;
 
                                 // finish
 
@@ -1161,9 +1161,9 @@ public class MapController : MonoBehaviour {
                     if (placeTimer <= 0) {
                         // place quest
 
-                        float fq = UnityEngine.Random.Range(0f, 1f);
+                        float questRoll = UnityEngine.Random.Range(0f, 1f);
 
-                        if (allowQuest && fq < qFrq) {
+                        if (allowQuest && questRoll < qFrq) {
                             int c = UnityEngine.Random.Range(0, reg.regCities.Count);
                             City city = reg.regCities[c];
                             
@@ -1184,9 +1184,9 @@ public class MapController : MonoBehaviour {
 
                         // place coin
 
-                        float f = UnityEngine.Random.Range(0f, 1f);
+                        float coinRoll = UnityEngine.Random.Range(0f, 1f);
 
-                        if (allowCoin && f < coinFrq) {
+                        if (allowCoin && coinRoll < coinFrq) {
                             int c = UnityEngine.Random.Range(0, reg.regCities.Count);
                             City city = reg.regCities[c];
                             
@@ -1203,9 +1203,9 @@ public class MapController : MonoBehaviour {
 
                         // place hour
 
-                        float h = UnityEngine.Random.Range(0f, 1f);
+                        float hourRoll = UnityEngine.Random.Range(0f, 1f);
 
-                        if (allowHour && h < hourFrq) {
+                        if (allowHour && hourRoll < hourFrq) {
                             int c = UnityEngine.Random.Range(0, reg.regCities.Count);
                             City city = reg.regCities[c];
                             
@@ -1222,9 +1222,9 @@ public class MapController : MonoBehaviour {
 
                         // place general
 
-                        float g = UnityEngine.Random.Range(0f, 1f);
+                        float genRoll = UnityEngine.Random.Range(0f, 1f);
 
-                        if (allowGen && sel > 0 && g < gFrq) {
+                        if (allowGen && sel > 0 && genRoll < gFrq) {
                             int c = UnityEngine.Random.Range(0, reg.regCities.Count);
                             City city = reg.regCities[c];
 
@@ -1554,13 +1554,13 @@ public class MapController : MonoBehaviour {
         // check if in a region
 
         if (sel >= 0) {
-            int x = sel;
+            int endedRegion = sel;
 
             deselectRegion();
 
             // end demo in the middle of game
             
-            if (demo > 0 && x >= demo) {
+            if (demo > 0 && endedRegion >= demo) {
                 doCameraFlyBy();
             }
         }
@@ -1654,26 +1654,26 @@ public class MapController : MonoBehaviour {
         language = new MapLanguage();
 
         TextAsset file = Resources.Load("Lang/Map-" + lang) as TextAsset;
-        List<string> lili = new List<string>();
-        lili.AddRange(file.text.Split('\n'));
+        List<string> lines = new List<string>();
+        lines.AddRange(file.text.Split('\n'));
 
         // Lines are "field=value"; spaces are stripped from the field name, and ";" in the value
         // becomes a newline. The field name must match a public field of MapLanguage, because
         // reflection is used.
-        foreach (string l in lili) {
-            if (l.Contains("=")) {
-                String[] s = l.Split('=');
-                s[0] = s[0].Replace(" ", "").Replace("\r", "");
-                s[1] = s[1].Replace("\r", "").Replace(";", "\n");
+        foreach (string line in lines) {
+            if (line.Contains("=")) {
+                String[] pair = line.Split('=');
+                pair[0] = pair[0].Replace(" ", "").Replace("\r", "");
+                pair[1] = pair[1].Replace("\r", "").Replace(";", "\n");
 
-                if (s[1] != null && !s[1].Equals("")) {
+                if (pair[1] != null && !pair[1].Equals("")) {
                     // Empty values are skipped, leaving the field at its earlier value.
-                    language.GetType().GetField(s[0]).SetValue(language, s[1]);
+                    language.GetType().GetField(pair[0]).SetValue(language, pair[1]);
                 }
             }
         }
 
-        lili.Clear();
+        lines.Clear();
     }
 
     public class MapLanguage {
@@ -1710,16 +1710,16 @@ public class MapController : MonoBehaviour {
     /// out of range picks a random line, so -1 always chooses at random.
     /// </summary>
     private string getTextFromFile(string file, string name, int index) {
-        TextAsset f = Resources.Load("Lang/" + file + "-" + lang) as TextAsset;
-        List<string> lili = new List<string>();
+        TextAsset textFile = Resources.Load("Lang/" + file + "-" + lang) as TextAsset;
+        List<string> lines = new List<string>();
         List<string> res = new List<string>();
-        lili.AddRange(f.text.Split('\n'));
+        lines.AddRange(textFile.text.Split('\n'));
 
-        foreach (string l in lili) {
-            res.Add(l.Replace("\r", "").Replace("*", name).Replace(";", "\n"));
+        foreach (string line in lines) {
+            res.Add(line.Replace("\r", "").Replace("*", name).Replace(";", "\n"));
         }
 
-        lili.Clear();  
+        lines.Clear();  
 
         string result = null;
 
