@@ -576,8 +576,7 @@ public class MapController : MonoBehaviour {
             }
             else if (hit.collider.CompareTag("Coin")) {
                 if (sel >= 0) {
-                    Transform coin = hit.collider.transform;
-                    collectCoin(coin.gameObject);
+                    collectCoin(hit.collider.gameObject);
 
                     regions[sel].hadCoin = true;
 
@@ -586,8 +585,7 @@ public class MapController : MonoBehaviour {
             }
             else if (hit.collider.CompareTag("Hour")) {
                 if (sel >= 0) {
-                    Transform hour = hit.collider.transform;
-                    collectHour(hour.gameObject);
+                    collectHour(hit.collider.gameObject);
 
                     regions[sel].hadHour = true;
 
@@ -596,14 +594,12 @@ public class MapController : MonoBehaviour {
             }
             else if (hit.collider.CompareTag("Question")) {
                 if (sel >= 0) {
-                    Transform q = hit.collider.transform;
-                    collectQuest(q.gameObject);
+                    collectQuest(hit.collider.gameObject);
                 }
             }
             else if (hit.collider.CompareTag("General")) {
                 if (sel >= 0) {
-                    Transform q = hit.collider.transform;
-                    collectGen(q.gameObject);
+                    collectGen(hit.collider.gameObject);
 
                     regions[sel].hadGen = true;
                 }
@@ -806,7 +802,7 @@ public class MapController : MonoBehaviour {
 
             int debt = -regions[sel].score;
             regions[sel].score = 0;
-            PlayerPrefs.SetInt(lang+""+sel, regions[sel].score);
+            PlayerPrefs.SetInt(lang + sel, regions[sel].score);
 
             if (sel == 0) {
                 score = 0;
@@ -838,7 +834,7 @@ public class MapController : MonoBehaviour {
                                 // full deduct
 
                                 reg.score = 0;
-                                PlayerPrefs.SetInt(lang+""+i, reg.score);
+                                PlayerPrefs.SetInt(lang + i, reg.score);
 
                                 // region 0
 
@@ -851,7 +847,7 @@ public class MapController : MonoBehaviour {
                                 // partial deduct
 
                                 reg.score = reg.score - debt;
-                                PlayerPrefs.SetInt(lang+""+i, reg.score);
+                                PlayerPrefs.SetInt(lang + i, reg.score);
                                 debt = 0;
 
                                 // finish
@@ -987,7 +983,7 @@ public class MapController : MonoBehaviour {
                 score += r.maxScore;
                 r.finished = true;
                 setRegionColor(r, endColor);
-                PlayerPrefs.SetInt(lang+""+i, r.score);
+                PlayerPrefs.SetInt(lang + i, r.score);
             }
 
             // standard case
@@ -1024,7 +1020,7 @@ public class MapController : MonoBehaviour {
             if (check) {
                 // load score
                 
-                regions[i].score = PlayerPrefs.GetInt(lang + "" + i);
+                regions[i].score = PlayerPrefs.GetInt(lang + i);
 
                 // show finished
                 
@@ -1034,7 +1030,7 @@ public class MapController : MonoBehaviour {
             }
             else {
                 regions[i].score = 0;
-                PlayerPrefs.SetInt(lang+""+i, regions[i].score);
+                PlayerPrefs.SetInt(lang + i, regions[i].score);
             }
 
             score += regions[i].score;
@@ -1096,7 +1092,7 @@ public class MapController : MonoBehaviour {
             r.score = 0;
             setRegionColor(r, getLockedColor(startColor));
 
-            PlayerPrefs.SetInt(lang+""+i, r.score);
+            PlayerPrefs.SetInt(lang + i, r.score);
         }
 
         // enable first region
@@ -1146,11 +1142,11 @@ public class MapController : MonoBehaviour {
 
                     // assure coin and hour limit
 
-                    if (reg.hadCoin || coins == 999) {
+                    if (reg.hadCoin || coins == countLimit) {
                         allowCoin = false;
                     }
 
-                    if (reg.hadHour || hours == 999) {
+                    if (reg.hadHour || hours == countLimit) {
                         allowHour = false;
                     }
 
@@ -1277,7 +1273,7 @@ public class MapController : MonoBehaviour {
     private Transform placeCoin(Vector3 pos, string name) {
         // place coin object
 
-        Transform c = Instantiate(coin, pos, Quaternion.identity) as Transform;
+        Transform c = Instantiate(coin, pos, Quaternion.identity);
         c.name = name + "_Coin";
         c.GetComponent<CoinController>().mainCam = this.mainCam;
         c.GetComponent<CoinController>().rotate = true;
@@ -1300,7 +1296,7 @@ public class MapController : MonoBehaviour {
     private Transform placeHour(Vector3 pos, string name) {
         // place hour object
 
-        Transform h = Instantiate(hour, pos, Quaternion.identity) as Transform;
+        Transform h = Instantiate(hour, pos, Quaternion.identity);
         h.name = name + "_Hour";
         h.GetComponent<HourController>().mainCam = this.mainCam;
         h.GetComponent<HourController>().rotate = true;
@@ -1320,7 +1316,7 @@ public class MapController : MonoBehaviour {
     private Transform placeQuest(Vector3 pos, string name) {
         // place quest
 
-        Transform q = Instantiate(quest, new Vector3(pos.x, pos.y, pos.z), Quaternion.identity) as Transform;
+        Transform q = Instantiate(quest, pos, Quaternion.identity);
         q.Rotate(new Vector3(90,0,0));
         q.name = name + "_Quest";
         q.GetComponent<QuestController>().mainCam = this.mainCam;
@@ -1338,7 +1334,7 @@ public class MapController : MonoBehaviour {
     private Transform placeGen(Vector3 pos, string name) {
         // place general
 
-        Transform q = Instantiate(gen, new Vector3(pos.x, pos.y, pos.z), Quaternion.identity) as Transform;
+        Transform q = Instantiate(gen, pos, Quaternion.identity);
         q.Rotate(new Vector3(90,0,0));
         q.name = name + "_Gen";
         q.GetComponent<QuestController>().mainCam = this.mainCam;
@@ -1532,7 +1528,7 @@ public class MapController : MonoBehaviour {
             score += delta;
 
             scoreText.text = language.mapScore + reg.score + "/" + reg.maxScore;
-            PlayerPrefs.SetInt(lang+""+sel, reg.score);
+            PlayerPrefs.SetInt(lang + sel, reg.score);
 
             setRegionColor(reg, getRegionColor(reg));
 
