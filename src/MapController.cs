@@ -1846,7 +1846,7 @@ public class MapController : MonoBehaviour {
         }
     }
 
-    /* Class that represent an Italian region on map */
+    /* Class that represents a region (a state) on the map */
     public class Region {
         public string name;
         public GameObject regObj;
@@ -1888,7 +1888,7 @@ public class MapController : MonoBehaviour {
         }
     }
 
-    /* Class that represent an Italian city in region */
+    /* Class that represents a city in a region */
     public class City {
         public string name;
         public string region;
