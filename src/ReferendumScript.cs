@@ -17,7 +17,7 @@ public class ReferendumScript : MonoBehaviour {
 	public AudioClip clickSound, successSound, errorSound, onecoinSound, hourSound;
 	private TextAsset questions, replies;
 	private string regionName;
-	private int stopTimer;
+	private int timeBonus;
 	private float timer, waiter1, waiter2;
 	private bool started, selected;
 	private int answer;
@@ -28,7 +28,7 @@ public class ReferendumScript : MonoBehaviour {
 	private RefLanguage language;
 	private float soundVol, musicVol;
 	private float ansTimer;
-	private int theAnswer;
+	private int rightAnswer;
 	private bool loaded, ans;
 	private int coinsVal, hoursVal;
 	private int tip1, tip2;
@@ -111,11 +111,11 @@ public class ReferendumScript : MonoBehaviour {
 				// The round ends when an answer is picked or time runs out. From then on timer is
 				// held at 0, which blocks further picks and hint use.
 				if(ans && (answer>0 || timer<=0f)){
-					if(stopTimer==0){
+					if(timeBonus==0){
 						// Remaining time is turned into a bonus in tens of seconds. For example,
 						// 27 s left gives 3, so a correct answer stores Refanswer = 4. Under 5 s
 						// left rounds to 0, and a correct answer then stores 1.
-						stopTimer = Mathf.RoundToInt(timer/10f);
+						timeBonus = Mathf.RoundToInt(timer/10f);
 					}
 					timer=0f;
 					coin.gameObject.SetActive(false);
@@ -124,21 +124,21 @@ public class ReferendumScript : MonoBehaviour {
 					// reply on screen before the main scene loads.
 					if(waiter1<=0){
 						if(!selected){
-							if(theAnswer==1){
+							if(rightAnswer==1){
 								var1Butt.color = correct;
 								if(answer==1){
 									question.text = getReply(category,true);
 								}else{
 									question.text = getReply(category,false);
 								}
-							}else if(theAnswer==2){
+							}else if(rightAnswer==2){
 								var2Butt.color = correct;
 								if(answer==2){
 									question.text = getReply(category,true);
 								}else{
 									question.text = getReply(category,false);
 								}
-							}else if(theAnswer==3){
+							}else if(rightAnswer==3){
 								var3Butt.color = correct;
 								if(answer==3){
 									question.text = getReply(category,true);
@@ -150,9 +150,9 @@ public class ReferendumScript : MonoBehaviour {
 							selected = true;
 						}
 						if(waiter2<=0f){
-							if(theAnswer==answer){
+							if(rightAnswer==answer){
 								prepareLoad();
-								PlayerPrefs.SetInt("Refanswer", 1+stopTimer);
+								PlayerPrefs.SetInt("Refanswer", 1+timeBonus);
 								started = false;
 								SceneManager.LoadScene(1);
 							}else{
@@ -195,13 +195,13 @@ public class ReferendumScript : MonoBehaviour {
 			coinsVal = countLimit;
 		}
 		if (coinsVal > 0) {
-			string s = "";
+			string padding = "";
 			if(coinsVal<10){
-				s = "00";
+				padding = "00";
 			}else if(coinsVal<100){
-				s = "0";
+				padding = "0";
 			}
-			coinsText.text = s+coinsVal;
+			coinsText.text = padding+coinsVal;
 			coin.gameObject.SetActive(true);
 			PlayerPrefs.SetInt ("Coins", coinsVal);
 		} else {
@@ -217,13 +217,13 @@ public class ReferendumScript : MonoBehaviour {
 			hoursVal = countLimit;
 		}
 		if (hoursVal > 0) {
-			string s = "";
+			string padding = "";
 			if(hoursVal<10){
-				s = "00";
+				padding = "00";
 			}else if(hoursVal<100){
-				s = "0";
+				padding = "0";
 			}
-			hoursText.text = s+hoursVal;
+			hoursText.text = padding+hoursVal;
 			hour.gameObject.SetActive(true);
 			PlayerPrefs.SetInt ("Hours", hoursVal);
 		} else {
@@ -280,7 +280,7 @@ public class ReferendumScript : MonoBehaviour {
 			if(tip1==0){
 				if(Random.Range(0f,1f)>0.5f){
 					for(int i=1;i<=3;i++){
-						if(i!=theAnswer){
+						if(i!=rightAnswer){
 							tip1 = i;
 							if(i==1){
 								var1Butt.color = incorrect;
@@ -294,7 +294,7 @@ public class ReferendumScript : MonoBehaviour {
 					}
 				}else{
 					for(int i=3;i>=1;i--){
-						if(i!=theAnswer){
+						if(i!=rightAnswer){
 							tip1 = i;
 							if(i==1){
 								var1Butt.color = incorrect;
@@ -309,7 +309,7 @@ public class ReferendumScript : MonoBehaviour {
 				}
 			}else if(tip2==0){
 				for(int i=1;i<=3;i++){
-					if(i!=theAnswer && i!=tip1){
+					if(i!=rightAnswer && i!=tip1){
 						tip2 = i;
 						if(i==1){
 							var1Butt.color = incorrect;
@@ -382,12 +382,12 @@ public class ReferendumScript : MonoBehaviour {
 	/// </summary>
 	private void loadLanguage(){
 		language = new RefLanguage ();
-		List<string>s=new List<string> ();
+		List<string>lines=new List<string> ();
 		TextAsset txt = Resources.Load ("Lang/Ref-" + lang) as TextAsset;
-		s.AddRange (txt.text.Split ('\n'));
-		foreach (string str in s) {
-			if(str.Contains("=")){
-				string[] pair = str.Split('=');
+		lines.AddRange (txt.text.Split ('\n'));
+		foreach (string line in lines) {
+			if(line.Contains("=")){
+				string[] pair = line.Split('=');
 				pair[0] = pair[0].Replace(" ","").Replace("\r","");
 				pair[1] = pair[1].Replace("\r","").Replace(";","\n");
 				if (pair[1] != null && pair[1] != "") {
@@ -395,7 +395,7 @@ public class ReferendumScript : MonoBehaviour {
 				}
 			}
 		}
-		s.Clear ();
+		lines.Clear ();
 	}
 	
 	private string getLanguage(string field){
@@ -440,32 +440,32 @@ public class ReferendumScript : MonoBehaviour {
 				source.PlayOneShot (errorSound, soundVol);
 			}
 		}
-		string s = null;
-		List<string>l=new List<string> ();
-		List<string>o=new List<string> ();
-		l.AddRange (replies.text.Split ('\n'));
-		foreach (string str in l) {
-			if(str!=null && str.Length>0){
+		string reply = null;
+		List<string>lines=new List<string> ();
+		List<string>matches=new List<string> ();
+		lines.AddRange (replies.text.Split ('\n'));
+		foreach (string line in lines) {
+			if(line!=null && line.Length>0){
 				// A reply line must start with the correct or wrong prefix and contain the
 				// category. The cut assumes the category follows the prefix directly, as in prefix
 				// + category + text.
-				if((str.Contains(key) && str.StartsWith(language.refCorrect)) && correct){
-					o.Add(str.Replace("\r","").Substring(key.Length+language.refCorrect.Length));
-				}else if(str.Contains(key) && str.StartsWith(language.refWrong) && !correct){
-					o.Add(str.Replace("\r","").Substring(key.Length+language.refWrong.Length));
+				if((line.Contains(key) && line.StartsWith(language.refCorrect)) && correct){
+					matches.Add(line.Replace("\r","").Substring(key.Length+language.refCorrect.Length));
+				}else if(line.Contains(key) && line.StartsWith(language.refWrong) && !correct){
+					matches.Add(line.Replace("\r","").Substring(key.Length+language.refWrong.Length));
 				}
 			}
 		}
-		if (o.Count > 0) {
-			int i = Random.Range (0, o.Count);
-			s = o [i];
-			o.Clear ();
+		if (matches.Count > 0) {
+			int i = Random.Range (0, matches.Count);
+			reply = matches [i];
+			matches.Clear ();
 		} else if (key != language.refGeneric) {
 			// With no reply for this category, the generic category's replies are used instead.
-			s = getReply(language.refGeneric, correct);
+			reply = getReply(language.refGeneric, correct);
 		}
-		l.Clear ();
-		return s;
+		lines.Clear ();
+		return reply;
 	}
 
 	private void initRandomQuestion(string name) {
@@ -478,31 +478,31 @@ public class ReferendumScript : MonoBehaviour {
 		var2Butt.color = start;
 		var3Butt.color = start;
 		selected = false;
-		string s = "";
+		string usedIds = "";
 		// <lang>Refused holds the ';'-joined ids of questions already asked in this language.
 		// Because the check is a substring match, an id that is part of a used id is skipped as
 		// well.
 		if(PlayerPrefs.HasKey(lang+"Refused")){
-			s = PlayerPrefs.GetString (lang+"Refused");
+			usedIds = PlayerPrefs.GetString (lang+"Refused");
 		}
 
 		List<Question> qs = new List<Question>();
-		List<string> f = new List<string>();
-		f.AddRange (questions.text.Split ('\n'));
-		foreach (string str in f) {
-			if(str!=null && str.Length>0){
+		List<string> lines = new List<string>();
+		lines.AddRange (questions.text.Split ('\n'));
+		foreach (string line in lines) {
+			if(line!=null && line.Length>0){
 				// Fields are id;text;correct;wrong;wrong with an optional region sixth field. A
 				// null name accepts only five-field lines, and "any" accepts any line that has a
 				// region.
-				string[] g = str.Replace("\r","").Split(';');
-				if(!(s.Contains(g[0]))){
-					if(name==null && g.Length==5 || (g.Length>5 && name!=null && name!="" && g[5]==name || g.Length>5 && name=="any")){
-						if(g.Length>=4 && g[0]!="" && g[1]!="" && g[2]!="" && g[3]!="" && g[4]!=""){
+				string[] fields = line.Replace("\r","").Split(';');
+				if(!(usedIds.Contains(fields[0]))){
+					if(name==null && fields.Length==5 || (fields.Length>5 && name!=null && name!="" && fields[5]==name || fields.Length>5 && name=="any")){
+						if(fields.Length>=4 && fields[0]!="" && fields[1]!="" && fields[2]!="" && fields[3]!="" && fields[4]!=""){
 							Question q;
-							if(g.Length == 5){
-								q = new Question(g[0], g[1], g[2], g[3], g[4], null);
+							if(fields.Length == 5){
+								q = new Question(fields[0], fields[1], fields[2], fields[3], fields[4], null);
 							}else{
-								q = new Question(g[0], g[1], g[2], g[3], g[4], g[5]);
+								q = new Question(fields[0], fields[1], fields[2], fields[3], fields[4], fields[5]);
 							}
 							qs.Add(q);
 						}
@@ -510,7 +510,7 @@ public class ReferendumScript : MonoBehaviour {
 				}
 			}
 		}
-		f.Clear ();
+		lines.Clear ();
 		if (qs.Count>0) {
 			int i = Random.Range (0, qs.Count);
 			theQuestion = qs [i];
@@ -519,11 +519,11 @@ public class ReferendumScript : MonoBehaviour {
 			lastName = name;
 			initRandomQuestion("any");
 			return;
-		} else if(name==null && s!=""){
+		} else if(name==null && usedIds!=""){
 			PlayerPrefs.SetInt ("NoBonus", 1);
 			initRandomQuestion("any");
 			return;
-		} else if(name=="any" && s!=""){
+		} else if(name=="any" && usedIds!=""){
 			PlayerPrefs.DeleteKey(lang+"Refused");
 			initRandomQuestion(lastName);
 			lastName = null;
@@ -534,20 +534,20 @@ public class ReferendumScript : MonoBehaviour {
 			SceneManager.LoadScene (1);
 			return;
 		}
-		if (s != "") {
-			s += ";" + theQuestion.id;
+		if (usedIds != "") {
+			usedIds += ";" + theQuestion.id;
 		} else {
-			s = theQuestion.id;
+			usedIds = theQuestion.id;
 		}
-		PlayerPrefs.SetString (lang + "Refused", s);
+		PlayerPrefs.SetString (lang + "Refused", usedIds);
 		if (theQuestion.region != null && theQuestion.region != "") {
 			refTitle.text = theQuestion.region;
 		}
 		// A text such as "[x]Question" shows "Question" and uses "[x]" as the reply category.
 		if (theQuestion.text.Contains ("]")) {
-			string[] strArray = theQuestion.text.Split (']');
-			question.text = strArray [1];
-			category = strArray [0] + "]";
+			string[] parts = theQuestion.text.Split (']');
+			question.text = parts [1];
+			category = parts [0] + "]";
 		} else {
 			question.text = theQuestion.text;
 			category = language.refGeneric;
@@ -555,9 +555,9 @@ public class ReferendumScript : MonoBehaviour {
 		time.text = "" + Mathf.RoundToInt(maxTime);
 		// The correct answer is always var1 of the question. It is placed in a random slot, and
 		// the two wrong answers fill the other slots in random order.
-		int k=Random.Range(1,4);
-		if(k==1){
-			theAnswer = 1;
+		int slot=Random.Range(1,4);
+		if(slot==1){
+			rightAnswer = 1;
 			var1.text = theQuestion.var1;
 			if(Random.Range(1,3)==1){
 				var2.text = theQuestion.var2;
@@ -566,8 +566,8 @@ public class ReferendumScript : MonoBehaviour {
 				var2.text = theQuestion.var3;
 				var3.text = theQuestion.var2;
 			}
-		}else if(k==2){
-			theAnswer = 2;
+		}else if(slot==2){
+			rightAnswer = 2;
 			var2.text = theQuestion.var1;
 			if(Random.Range(1,3)==1){
 				var1.text = theQuestion.var2;
@@ -577,7 +577,7 @@ public class ReferendumScript : MonoBehaviour {
 				var3.text = theQuestion.var2;
 			}
 		}else{
-			theAnswer = 3;
+			rightAnswer = 3;
 			var3.text = theQuestion.var1;
 			if(Random.Range(1,3)==1){
 				var1.text = theQuestion.var2;
