@@ -93,19 +93,19 @@ public class MenuScript : MonoBehaviour
 
             // Assigning a Slider value raises its change event, so a wired handler such as
             // setQuality runs here too.
-            qualitySlider.value = (float)quality;
+            qualitySlider.value = quality;
         }
 
 
         sound = true;
         if (PlayerPrefs.HasKey("SoundStop"))
             if (PlayerPrefs.GetInt("SoundStop") == 1)
-                soundToggle.GetComponent<Toggle>().isOn = false;
+                soundToggle.isOn = false;
 
         music = true;
         if (PlayerPrefs.HasKey("MusicStop"))
             if (PlayerPrefs.GetInt("MusicStop") == 1)
-                musicToggle.GetComponent<Toggle>().isOn = false;
+                musicToggle.isOn = false;
 
         // Defaults are written back at once, so later scenes always find SoundVol and MusicVol.
         if (PlayerPrefs.HasKey("SoundVol"))
@@ -147,12 +147,12 @@ public class MenuScript : MonoBehaviour
         // The label is refreshed from the stored value before the slider is set. The slider's own
         // event may refresh it again.
         setSpeedSlider();
-        speedSlider.value = (float)speed;
+        speedSlider.value = speed;
 
         tut = true;
         if (PlayerPrefs.HasKey("TutStop"))
             if (PlayerPrefs.GetInt("TutStop") == 1)
-                tutToggle.GetComponent<Toggle>().isOn = false;
+                tutToggle.isOn = false;
 
         // Level is removed on every menu load, so a start level exists only if setStartingLevel
         // runs in this session.
@@ -279,12 +279,12 @@ public class MenuScript : MonoBehaviour
 
         // This reads the saved SoundStop flag instead of the sound field, so a click plays unless
         // sound was stored as stopped.
-        bool s = true;
+        bool soundOn = true;
         if (PlayerPrefs.HasKey("SoundStop"))
             if (PlayerPrefs.GetInt("SoundStop") == 1)
-                s = false;
+                soundOn = false;
 
-        if (s)
+        if (soundOn)
         {
             source.PlayOneShot(clickSound, soundVol);
         }
@@ -348,14 +348,14 @@ public class MenuScript : MonoBehaviour
 
         textLines.AddRange(txt.text.Split('\n'));
 
-        foreach (string k in textLines)
+        foreach (string line in textLines)
         {
 
             // Every key in the file must match a public MenuLanguage field. Otherwise GetField
             // returns null and SetValue throws.
-            if (k.Contains("="))
+            if (line.Contains("="))
             {
-                string[] assign = k.Split('=');
+                string[] assign = line.Split('=');
                 assign[0] = assign[0].Replace(" ", "").Replace("\r", "");
                 assign[1] = assign[1].Replace("\r", "").Replace(";", "\n");
 
@@ -444,16 +444,16 @@ public class MenuScript : MonoBehaviour
         // Each isOn change can fire toggleMusic.
         if (musicVol > 0f)
         {
-            if (!musicToggle.GetComponent<Toggle>().isOn)
+            if (!musicToggle.isOn)
             {
-                musicToggle.GetComponent<Toggle>().isOn = true;
+                musicToggle.isOn = true;
             }
         }
         else if (musicVol == 0f)
         {
-            if (musicToggle.GetComponent<Toggle>().isOn)
+            if (musicToggle.isOn)
             {
-                musicToggle.GetComponent<Toggle>().isOn = false;
+                musicToggle.isOn = false;
             }
         }
     }
@@ -467,16 +467,16 @@ public class MenuScript : MonoBehaviour
         // Same slider and toggle coupling as music, through toggleSound.
         if (soundVol > 0f)
         {
-            if (!soundToggle.GetComponent<Toggle>().isOn)
+            if (!soundToggle.isOn)
             {
-                soundToggle.GetComponent<Toggle>().isOn = true;
+                soundToggle.isOn = true;
             }
         }
         else if (soundVol == 0f)
         {
-            if (soundToggle.GetComponent<Toggle>().isOn)
+            if (soundToggle.isOn)
             {
-                soundToggle.GetComponent<Toggle>().isOn = false;
+                soundToggle.isOn = false;
             }
         }
     }
@@ -601,7 +601,7 @@ public class MenuScript : MonoBehaviour
         white.gameObject.SetActive(true);
         menuLoading.gameObject.SetActive(true);
 
-        menuAvatar.gameObject.SetActive(false);
+        menuAvatar.SetActive(false);
 
         startButt.gameObject.SetActive(false);
         restartButt.gameObject.SetActive(false);
