@@ -172,7 +172,7 @@ public class Game
             if (Shown.Contains(o.tag) && Camera.main != null)
             {
                 Vector3 p = Camera.main.WorldToScreenPoint(o.transform.position);
-                bool seen = p.z > 0 && p.x >= 0 && p.y >= 0 && p.x <= 1280 && p.y <= 720;
+                bool seen = p.z > 0 && p.x >= 0 && p.y >= 0 && p.x <= Camera.main.pixelWidth && p.y <= Camera.main.pixelHeight;
                 Say(o.tag + " " + o.name + (seen ? string.Format(" at ({0:0}, {1:0}) ", p.x, p.y) : " off the screen ")
                     + o.GetComponent<Renderer>()?.material.color);
             }
